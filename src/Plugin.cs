@@ -163,8 +163,8 @@ namespace BetterArmoryShopFix
         {
             // If the type is not found, the call on null throws, and the caller's catch reports it
             // once.
-            Type formsType = AccessTools.TypeByName("Dawn.ItemExtensions");
-            object dawnInfo = formsType.GetMethod("GetDawnInfo", Any).Invoke(null, new object[] { item });
+            Type itemExtensionsType = AccessTools.TypeByName("Dawn.ItemExtensions");
+            object dawnInfo = itemExtensionsType.GetMethod("GetDawnInfo", Any).Invoke(null, new object[] { item });
             // A null at any step gives null, since Get returns null for a null target.
             object purchaseInfo = Get(Get(Get(dawnInfo, "ShopInfo"), "DawnPurchaseInfo"), "PurchasePredicate");
             if (purchaseInfo == null || purchaseInfo.GetType().Assembly.GetName().Name != "BetterArmory")
