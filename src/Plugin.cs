@@ -166,12 +166,12 @@ namespace BetterArmoryShopFix
             Type itemExtensionsType = AccessTools.TypeByName("Dawn.ItemExtensions");
             object dawnInfo = itemExtensionsType.GetMethod("GetDawnInfo", Any).Invoke(null, new object[] { item });
             // A null at any step gives null, since Get returns null for a null target.
-            object purchaseInfo = Get(Get(Get(dawnInfo, "ShopInfo"), "DawnPurchaseInfo"), "PurchasePredicate");
-            if (purchaseInfo == null || purchaseInfo.GetType().Assembly.GetName().Name != "BetterArmory")
+            object predicate = Get(Get(Get(dawnInfo, "ShopInfo"), "DawnPurchaseInfo"), "PurchasePredicate");
+            if (predicate == null || predicate.GetType().Assembly.GetName().Name != "BetterArmory")
             {
                 return false; // an entry from another mod, leave it to its shop setting
             }
-            object result = purchaseInfo.GetType().GetMethod("CanPurchase", Any).Invoke(purchaseInfo, null);
+            object result = predicate.GetType().GetMethod("CanPurchase", Any).Invoke(predicate, null);
             // The result is matched by type name, so any other result, including null, counts as
             // shown.
             return result != null && result.GetType().Name == "HiddenPurchaseResult";
