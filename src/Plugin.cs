@@ -32,7 +32,7 @@ namespace BetterArmoryShopFix
 
         private void Awake()
         {
-            Log = base.Logger;
+            Log = Logger;
             var harmony = new Harmony("local.betterarmory.shopfix");
             // Each call catches its own failures, so a broken first target does not stop the
             // second.
